@@ -177,9 +177,9 @@ namespace FTP
 
                     Thread.Sleep(2);
 
-                        // Lines are split on Environment.NewLine, so listings ending in a bare
-                        // line feed arrive as one line.
-                        var lines = responseString2.Split(new[] {Environment.NewLine},
+                        // Lines are split on CR LF and on a bare line feed, so either kind of
+                        // listing gives clean names.
+                        var lines = responseString2.Split(new[] {"\r\n", "\n"},
                             StringSplitOptions.RemoveEmptyEntries);
 
 
@@ -290,7 +290,7 @@ namespace FTP
 
                     return null;
                 }
-                var a = responseString.Split(new[] { Environment.NewLine },
+                var a = responseString.Split(new[] { "\r\n", "\n" },
                     StringSplitOptions.RemoveEmptyEntries);
 
 
@@ -485,16 +485,15 @@ namespace FTP
                 {
                     var data = Convert.ToBase64String(ms.ToArray());
 
-                    // size is always zero here, since the read loop ends only on a zero read, so
-                    // ErrorMessage always holds "0".
-                    var result = new Result<string>(true, data, Convert.ToString(size));
+                    // ErrorMessage holds the number of bytes downloaded.
+                    var result = new Result<string>(true, data, Convert.ToString(ms.Length));
                     Console.WriteLine(result.JsonResult);
                 }
                 else
                 {
                     var data = Encoding.UTF8.GetString(ms.ToArray());
 
-                    var result = new Result<string>(true, data, Convert.ToString(size));
+                    var result = new Result<string>(true, data, Convert.ToString(ms.Length));
                     Console.WriteLine(result.JsonResult);
                 }
 
