@@ -28,10 +28,11 @@ namespace FTP.Tests
             listener.Stop();
 
             var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "stubs", "plc_ftp_server.py")))
+            string script;
+            while (!File.Exists(script = Path.Combine(dir.FullName, "stubs", "plc_ftp_server.py")))
                 dir = dir.Parent;
             var start = new ProcessStartInfo("/usr/bin/python3") { RedirectStandardError = true };
-            foreach (var arg in new[] { Path.Combine(dir.FullName, "stubs", "plc_ftp_server.py"), Root, Port.ToString(), User, Password })
+            foreach (var arg in new[] { script, Root, Port.ToString(), User, Password })
                 start.ArgumentList.Add(arg);
             _server = Process.Start(start);
             _server.BeginErrorReadLine();
