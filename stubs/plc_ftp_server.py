@@ -2,8 +2,7 @@
 
 A real FTP server from Debian's python3-pyftpdlib, listening on 127.0.0.1 only:
     /usr/bin/python3 stubs/plc_ftp_server.py ROOT PORT USER PASSWORD
-It reads backslash paths as folders, as the controller does, and sends and stores file bytes
-unchanged whatever TYPE the client sets.
+It reads backslash paths as folders, as the controller does.
 """
 import os
 import sys
@@ -21,10 +20,6 @@ class PlcFS(AbstractedFS):
 
 class PlcHandler(FTPHandler):
     abstracted_fs = PlcFS
-
-    def ftp_TYPE(self, line):
-        super().ftp_TYPE(line)
-        self._current_type = "i"
 
 
 def main():

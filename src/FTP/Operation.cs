@@ -26,13 +26,13 @@ namespace FTP
 
         /// <summary>
         /// Builds a request for whatever _host holds now, so callers set _host to the full target
-        /// before calling. Each request is ASCII mode, active mode and closes after one command,
+        /// before calling. Each request is binary mode, active mode and closes after one command,
         /// with 20 second timeouts.
         /// </summary>
         public FtpWebRequest InitializeFtpRequestObject()
         {
             var request = (FtpWebRequest)WebRequest.Create(new Uri("ftp://" + _host));
-            request.UseBinary = false;
+            request.UseBinary = true;
             request.UsePassive = false;
             request.KeepAlive = false;
             request.Timeout = 20 * 1000;
@@ -197,8 +197,8 @@ namespace FTP
                                 var last = itemArr.Length == 4 ? itemArr[3] : itemArr[2];
                                 var fileFullName = last.Substring(2);
                                 // Only names holding a dot count as files, so a file without an
-                                // extension is left out.
-                                if (fileFullName != "." && fileFullName != ".." && fileFullName.Contains("."))
+                                // extension is left out; folders (<DIR>) are left out too.
+                                if (fileFullName != "." && fileFullName != ".." && fileFullName.Contains(".") && itemArr[2] != "<DIR>")
                                 {
                                     // Commas are removed before parsing, so "1,024" gives 1024.
                                     var size = long.Parse(itemArr[2].Replace(",", ""), culture);
@@ -364,8 +364,8 @@ namespace FTP
                 request.ContentLength = all.Length;
 
                 using (Stream requestStream = request.GetRequestStream())
+                using (FileStream fs = File.OpenRead(@file))
                 {
-                    FileStream fs = File.OpenRead(@file);
                     int bufferSize = 256;
                     byte[] buffers = new byte[bufferSize];
                     int readreturm = 0;
