@@ -380,7 +380,6 @@ namespace FTP
                     } while (!(readreturm == 0));
 
                     requestStream.Flush();
-                    fs.Close();
                 }
 
                 using (var response = (FtpWebResponse)request.GetResponse())
