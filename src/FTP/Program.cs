@@ -20,28 +20,22 @@ namespace FTP
                 switch (args[0])
                 {
                     case "connect":
-                        var op1 = new Operation(args[1], args[2], args[3]);
-                        op1.Connect(args[4]);
+                        new Operation(args[1], args[2], args[3]).Connect(args[4]);
                         break;
                     case "list":
-                        var op2 = new Operation(args[1], args[2], args[3]);
-                        op2.ListDirectoryDetails(args[4]);
+                        new Operation(args[1], args[2], args[3]).ListDirectoryDetails(args[4]);
                         break;
                     case "upload":
-                        var op3 = new Operation(args[1], args[2], args[3]);
-                        op3.Upload(args[4]);
+                        new Operation(args[1], args[2], args[3]).Upload(args[4]);
                         break;
                     case "delete":
-                        var op4 = new Operation(args[1], args[2], args[3]);
-                        op4.DeleteFiles(args[4]);
+                        new Operation(args[1], args[2], args[3]).DeleteFiles(args[4]);
                         break;
                     case "download":
-                        var op5 = new Operation(args[1], args[2], args[3]);
-                        op5.DownloadFile();
+                        new Operation(args[1], args[2], args[3]).DownloadFile();
                         break;
                     case "details":
-                        var op6 = new Operation(args[1], args[2], args[3]);
-                        op6.GetFileDetails();
+                        new Operation(args[1], args[2], args[3]).GetFileDetails();
                         break;
                 }
             }
