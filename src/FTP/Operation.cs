@@ -351,33 +351,31 @@ namespace FTP
             FtpWebRequest request = null;
             try
             {
-                var host = _host;
-
-                FileInfo fh = new FileInfo(file);
-                 _host = host + "/" + fh.Name;
+                FileInfo fileInfo = new FileInfo(file);
+                 _host += "/" + fileInfo.Name;
                  request = InitializeFtpRequestObject();
                 request.Method = WebRequestMethods.Ftp.UploadFile;
 
                 // The whole file is read first only to set ContentLength; the upload then streams
                 // it again from disk.
-                byte[] all = File.ReadAllBytes(@file);
+                byte[] all = File.ReadAllBytes(file);
                 request.ContentLength = all.Length;
 
                 using (Stream requestStream = request.GetRequestStream())
-                using (FileStream fs = File.OpenRead(@file))
+                using (FileStream fs = File.OpenRead(file))
                 {
                     int bufferSize = 256;
-                    byte[] buffers = new byte[bufferSize];
-                    int readreturm = 0;
+                    byte[] buffer = new byte[bufferSize];
+                    int bytesRead = 0;
 
                     do
                     {
-                        readreturm = fs.Read(buffers, 0, bufferSize);
+                        bytesRead = fs.Read(buffer, 0, bufferSize);
 
                         // The last pass reads zero bytes and writes nothing, which ends the loop.
-                        requestStream.Write(buffers, 0, readreturm);
+                        requestStream.Write(buffer, 0, bytesRead);
 
-                    } while (!(readreturm == 0));
+                    } while (bytesRead != 0);
 
                     requestStream.Flush();
                 }
@@ -385,13 +383,13 @@ namespace FTP
                 using (var response = (FtpWebResponse)request.GetResponse())
                 {
                     // On success the file path is placed in ErrorMessage, not Data.
-                    var result = new Result<string>(true, null, @file);
+                    var result = new Result<string>(true, null, file);
                     Console.WriteLine(result.JsonResult);
                 }
             }
             catch (WebException ex)
             {
-                var result = new Result<string>(false, ex.Status.ToString(), ex.Message+":"+@file);
+                var result = new Result<string>(false, ex.Status.ToString(), ex.Message+":"+file);
                 Console.WriteLine(result.JsonResult);
             }
             finally
