@@ -149,37 +149,33 @@ namespace FTP
         public  void GetFileDetails()
         {
             FtpWebRequest request = null;
-            FtpWebRequest request2 = null;
-            FtpWebResponse response = null;
             try
             {
                // Each path is appended to the starting host in turn; %5c is an escaped backslash
                // in the path.
-               string[] uploadfiles = {  "/2:%5cwww%5cuser","/2:%5cwww%5cuser%5ccss", "/2:%5cwww%5cuser%5cimg" };
+               string[] folders = {  "/2:%5cwww%5cuser","/2:%5cwww%5cuser%5ccss", "/2:%5cwww%5cuser%5cimg" };
 
                 var host = _host;
                 var fileDetails = new List<List<FileList>>();
             
-                var line = new Regex("^([\\w-]+)\\s+(\\d+)\\s+(\\w+)\\s+(\\w+)\\s+(\\d+)\\s+(\\w+\\s+\\d+\\s+\\d+|\\w+\\s+\\d+\\s+\\d+:\\d+)\\s+(.+)$");
                 var culture = CultureInfo.GetCultureInfo("en-us");
-                foreach (var uploadfile in uploadfiles)
+                foreach (var folder in folders)
                 {
 
                     // Rebuilt from the saved host each time so the folders do not stack onto each
                     // other.
-                    _host = host + uploadfile;
-                    request2 = InitializeFtpRequestObject();
-                    request2.Method = WebRequestMethods.Ftp.ListDirectoryDetails;
-                    string responseString2;
+                    _host = host + folder;
+                    request = InitializeFtpRequestObject();
+                    request.Method = WebRequestMethods.Ftp.ListDirectoryDetails;
                     // A null reply here makes Split throw, and the whole call then reports one
                     // failure through the general catch.
-                    responseString2 = GetResponseFromRequestObject(request2);
+                    var responseString = GetResponseFromRequestObject(request);
 
                     Thread.Sleep(2);
 
                         // Lines are split on CR LF and on a bare line feed, so either kind of
                         // listing gives clean names.
-                        var lines = responseString2.Split(new[] {"\r\n", "\n"},
+                        var lines = responseString.Split(new[] {"\r\n", "\n"},
                             StringSplitOptions.RemoveEmptyEntries);
 
 
@@ -194,8 +190,7 @@ namespace FTP
                             // Names containing spaces give a different count and are skipped.
                             if (itemArr.Length == 4)
                             {
-                                var last = itemArr.Length == 4 ? itemArr[3] : itemArr[2];
-                                var fileFullName = last.Substring(2);
+                                var fileFullName = itemArr[3].Substring(2);
                                 // Only names holding a dot count as files, so a file without an
                                 // extension is left out; folders (<DIR>) are left out too.
                                 if (fileFullName != "." && fileFullName != ".." && fileFullName.Contains(".") && itemArr[2] != "<DIR>")
@@ -235,7 +230,7 @@ namespace FTP
                         }
 
                     fileDetails.Add(list);
-                    request2.Abort();
+                    request.Abort();
                 }
 
                 var result = new Result<List<List<FileList>>>(true, fileDetails, null);
@@ -255,10 +250,6 @@ namespace FTP
             {
                 if (request != null)
                     request.Abort();
-                if (request2 != null)
-                    request2.Abort();
-                if (response != null)
-                    response.Close();
             }
         }
 
