@@ -281,14 +281,14 @@ namespace FTP
 
                     return null;
                 }
-                var a = responseString.Split(new[] { "\r\n", "\n" },
+                var lines = responseString.Split(new[] { "\r\n", "\n" },
                     StringSplitOptions.RemoveEmptyEntries);
 
 
 
                 var list = new List<FileList>();
 
-                foreach (var item in a)
+                foreach (var item in lines)
                 {
                     // Each entry may carry a backslash path; only the part after the last
                     // backslash is kept, and with no backslash the whole line stays.
