@@ -87,7 +87,7 @@ namespace FTP
                 var result = new Result<string>(true,response.BannerMessage, null);
             
                 var streamReader = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
-                var list = streamReader.ReadToEnd();
+                streamReader.ReadToEnd();
 
                 if (response != null)
                     response.Close();
